@@ -373,7 +373,7 @@ namespace FenleVia
                 }
                 tapped(color_item, (s, e) =>
                 {
-                    _ = this.color_tags_callbacks[id_class]();
+                    this.color_tags_callbacks[id_class]();
                 }, 1);
                 count_++;
             }
@@ -398,7 +398,7 @@ namespace FenleVia
                         string tag_value_ = tag_value.Replace(" ", "_");
                         if (this.color_tags_callbacks.ContainsKey(tag_value_))
                         {
-                            _ = this.color_tags_callbacks[tag_value_]();
+                            this.color_tags_callbacks[tag_value_]();
                         }
                     }
                 }
@@ -472,7 +472,7 @@ namespace FenleVia
             {
                 // Confirming stores the main folder and sources, then resets the data before
                 // reindexing, so the library is rebuilt from the new folders.
-                this.data.preferences(tv_folder_entry.Text);
+                this.data.preferences(tv_folder_entry.Text, this.data.movies_location);
                 this.data.save_locations(this.library_sources, true);
                 this.black_overlay.FadeTo(0, 650, this.ease_out_x);
                 await this.save_preferences_popup.FadeTo(0, 550, this.ease_out_x_2);

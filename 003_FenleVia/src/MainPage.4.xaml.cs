@@ -14,7 +14,6 @@ using Xamarin.Forms.Xaml;
 
 namespace FenleVia
 {
-    [DesignTimeVisible(false)]
     public partial class MainPage : base_page
     {
 
@@ -90,6 +89,8 @@ namespace FenleVia
             cancel_save_preferences_2 = this.FindByName<global::Xamarin.Forms.Label>("cancel_save_preferences_2");
             message = this.FindByName<global::Xamarin.Forms.StackLayout>("message");
             message_content = this.FindByName<global::Xamarin.Forms.Label>("message_content");
+            shows_not_in_container = this.FindByName<global::Xamarin.Forms.StackLayout>("shows_not_in_container");
+            shows_container_not = this.FindByName<global::Xamarin.Forms.StackLayout>("shows_container_not");
             show_settings = this.FindByName<global::Xamarin.Forms.StackLayout>("show_settings");
             show_settings_typeahead = this.FindByName<global::Xamarin.Forms.Label>("show_settings_typeahead");
             show_settings_entry = this.FindByName<global::Xamarin.Forms.Entry>("show_settings_entry");

@@ -515,7 +515,7 @@ namespace FenleVia
             return this.query("SELECT * FROM smart_templates");
         }
 
-        public string _smart_template_color_scheme (string smart_template_id, string tag_a = "tag_0", string tag_b = "tag_1", double frequency = 1.0f, string color_scheme_id = null)
+        public string _smart_template_color_scheme (string smart_template_id, string tag_a = null, string tag_b = null, double frequency = 1.0f, string id = null)
         {
             Dictionary<string, object> data = new Dictionary<string, object>
             {
@@ -531,9 +531,9 @@ namespace FenleVia
                 data.Add("tag_b", tag_b);
             }
             // The id is included only for an existing scheme. A null id or "-1" means a new one.
-            if (color_scheme_id != null && color_scheme_id != "-1")
+            if (id != null && id != "-1")
             {
-                data.Add("id", color_scheme_id);
+                data.Add("id", id);
             }
             return this.insert(data, "smart_template_color_schemes");
         }
