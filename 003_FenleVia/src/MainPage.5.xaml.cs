@@ -119,6 +119,68 @@ namespace FenleVia
         string selected_file_item_path;
         Color browse_file_item_color = Color.Transparent;
 
+        TaskCompletionSource<string> file_browser_choice;
+
+        public MainPage()
+        {
+            // XamlC's compiled tree is not built, so the XAML is loaded at run time.
+            __InitComponentRuntime();
+            directory_interface directory = DependencyService.Get<directory_interface>();
+            group_container = directory != null ? directory.app_group_container() : Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create);
+            if (group_container.StartsWith("file://"))
+            {
+                group_container = group_container.Substring("file://".Length);
+            }
+            data = new local_data_instance(group_container, this);
+            random = new NumRand.random(Path.Combine(group_container, "random"));
+            data.set_random(random);
+            if (directory != null && File.Exists(Path.Combine(group_container, "tv_location") + "_url"))
+            {
+                directory.load(Path.Combine(group_container, "tv_location"));
+            }
+            generate_color_tags();
+            init_schedule();
+            init_library();
+            init_preferences();
+            init_show_settings();
+            init_file_browser();
+            events_interface events = DependencyService.Get<events_interface>();
+            if (events != null)
+            {
+                events.set_events(this);
+            }
+        }
+
+        /// <summary>
+        /// The in-app file browser answers folder_picker where no folder panel is registered.
+        /// </summary>
+        void init_file_browser()
+        {
+            tapped(file_browser_back_button, (s, e) => file_browser_back());
+            tapped(file_browser_back_icon, (s, e) => file_browser_back());
+            tapped(file_browser_open_button, async (s, e) => await browse(selected_file_item_path));
+            tapped(file_browser_select_button, async (s, e) =>
+            {
+                await hide_file_browser();
+                file_browser_choice?.TrySetResult(selected_file_item_path);
+            });
+        }
+
+        void write_playlist(string playlist)
+        {
+            File.WriteAllText(Path.Combine(group_container, current_schedule_name + ".m3u"), playlist);
+        }
+
+        /// <summary>
+        /// A playlist of episodes from the open smart template.
+        /// </summary>
+        async void generate_playlist_smart_template_on_click(object s, EventArgs e)
+        {
+            smart_template_sequence smart_template_sequence = new smart_template_sequence(data, current_smart_template, random, null, this);
+            List<string> episode_ids = await smart_template_sequence.generate_playlist(smart_template_sequence.generate_tag_sequence(100, null), limit_repeations_checkbox.IsChecked);
+            write_playlist(data.generate_schedule(episode_ids));
+        }
+
         /// <summary>
         /// A playlist gives each entry 1448 seconds (#EXTINF:1448).
         /// </summary>
@@ -133,17 +195,24 @@ namespace FenleVia
         /// </summary>
         public async Task<bool> generate_schedule()
         {
-            File.WriteAllText(Path.Combine(group_container, current_schedule_name + ".m3u"), data.generate_schedule(current_schedule_id, (string)schedule_iterations.SelectedItem));
+            write_playlist(data.generate_schedule(current_schedule_id, (string)schedule_iterations.SelectedItem));
             return true;
         }
 
         /// <summary>
-        /// Opens the folder panel and waits for its answer ("" when cancelled); a chosen folder's
-        /// bookmark is stored under name.
+        /// Opens the folder panel, or the in-app file browser where none is registered, and waits
+        /// for its answer ("" when cancelled); a chosen folder's bookmark is stored under name.
         /// </summary>
         public async Task<string> folder_picker(string name)
         {
             directory_interface directory = DependencyService.Get<directory_interface>();
+            if (directory == null)
+            {
+                file_browser_choice = new TaskCompletionSource<string>();
+                await display_file_browser();
+                await browse();
+                return await file_browser_choice.Task;
+            }
             directory.open_folder();
             string path = directory.open_folder_path();
             while (path == null)

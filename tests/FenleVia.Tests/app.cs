@@ -1,0 +1,174 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xunit;
+
+namespace FenleVia.Tests
+{
+    [CollectionDefinition("app", DisableParallelization = true)]
+    public class app_collection { }
+
+    /// <summary>
+    /// Starts the shared app as AppDelegate does (Forms.Init(), then new App()) with HOME in a
+    /// new folder, on a thread of its own, and works the page as a user would.
+    /// </summary>
+    public class app
+    {
+        public string home = Directory.CreateTempSubdirectory("fenlevia_home_").FullName;
+        public MainPage page;
+
+        public string make(string path, string text = "")
+        {
+            string full = Path.Combine(home, path);
+            Directory.CreateDirectory(Path.GetDirectoryName(full));
+            if (!path.EndsWith("/"))
+            {
+                File.WriteAllText(full, text);
+            }
+            return full.TrimEnd('/');
+        }
+
+        public static void run(Func<app, Task> body, Action<app> before = null)
+        {
+            app app = new app();
+            before?.Invoke(app);
+            Environment.SetEnvironmentVariable("HOME", app.home);
+            ui_loop.run(async () =>
+            {
+                Forms.Init();
+                new App();
+                app.page = (MainPage)Application.Current.MainPage;
+                await body(app);
+            });
+        }
+
+        public T get<T>(string name) where T : Element => page.FindByName<T>(name);
+        public T get<T>(Element root, string selector, int index = 0) where T : Element => (T)page.find(root, selector)[index];
+
+        public void tap(View view, int taps = 1)
+        {
+            foreach (TapGestureRecognizer recognizer in view.GestureRecognizers.OfType<TapGestureRecognizer>().Where(r => r.NumberOfTapsRequired == taps).ToList())
+            {
+                recognizer.SendTapped(view);
+            }
+        }
+        public void tap(string name) => tap(get<View>(name));
+
+        public void right_click(View view)
+        {
+            foreach (ClickGestureRecognizer recognizer in view.GestureRecognizers.OfType<ClickGestureRecognizer>().ToList())
+            {
+                recognizer.SendClicked(view, ButtonsMask.Secondary);
+            }
+        }
+
+        /// <summary>
+        /// Focuses the entry, types text and leaves it.
+        /// </summary>
+        public void type(Entry entry, string text, bool leave = true)
+        {
+            entry.Focus();
+            entry.Text = text;
+            if (leave)
+            {
+                entry.Unfocus();
+            }
+        }
+
+        public async Task until(Func<bool> condition, int milliseconds = 8000)
+        {
+            for (int waited = 0; !condition(); waited += 25)
+            {
+                Assert.True(waited < milliseconds, "timed out");
+                await Task.Delay(25);
+            }
+        }
+
+        /// <summary>
+        /// A TV folder with Alpha (two episodes and a text file), Beta (one) and a dot folder,
+        /// indexed through the preferences.
+        /// </summary>
+        public async Task<string> index_library()
+        {
+            make("tv/Alpha/a1.mkv");
+            make("tv/Alpha/a2.mp4");
+            make("tv/Alpha/notes.txt");
+            make("tv/Beta/b1.avi");
+            make("tv/.hidden/x.mkv");
+            tap("refresh_index");
+            type(folder_entry(), home + "/tv");
+            tap("preferences_save");
+            tap("save_preferences_popup_button");
+            await until(() => shows().Count == 2);
+            return home + "/tv";
+        }
+
+        public Entry folder_entry() => get<Entry>(get<StackLayout>("main_window"), "Entry.tv_folder_location");
+
+        public List<string> shows() => page.find(get<StackLayout>("files_container"), "StackLayout.show_li").Where(r => ((View)r).IsVisible).Select(r => get<Label>(r, "Label.show_name").Text).ToList();
+
+        public string show_id(string name) => page.data.get_shows().First(s => s["name"] == name)["id"];
+
+        /// <summary>
+        /// A schedule of the shows named, made in the data and opened by a double tap.
+        /// </summary>
+        public async Task<string> open_schedule(string name, params string[] show_names)
+        {
+            string id = page.data.init_schedule_with_items(name, show_names.Select(show_id).ToList());
+            await page.get_schedules();
+            tap(page.find(get<StackLayout>("schedules_sidebar"), "Label").Cast<Label>().Last(l => l.Text == name), 2);
+            await until(() => get<Label>("schedule_title").Text == name);
+            return id;
+        }
+
+        public List<string> texts(Element root, string selector) => page.find(root, selector).Cast<Label>().Where(l => l.IsVisible).Select(l => l.Text).ToList();
+    }
+
+    /// <summary>
+    /// A main thread for the test: posted work runs in order on one thread until body is done.
+    /// </summary>
+    class ui_loop : SynchronizationContext
+    {
+        BlockingCollection<Action> queue = new BlockingCollection<Action>();
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            // work posted after the test has ended is dropped
+            try
+            {
+                queue.Add(() => d(state));
+            }
+            catch (InvalidOperationException)
+            {
+            }
+        }
+
+        public static void run(Func<Task> body)
+        {
+            Exception error = null;
+            Thread thread = new Thread(() =>
+            {
+                ui_loop loop = new ui_loop();
+                SetSynchronizationContext(loop);
+                Task task = body();
+                task.ContinueWith(_ => loop.queue.CompleteAdding(), TaskScheduler.Default);
+                foreach (Action action in loop.queue.GetConsumingEnumerable())
+                {
+                    action();
+                }
+                error = task.Exception?.InnerException;
+            });
+            thread.Start();
+            thread.Join();
+            if (error != null)
+            {
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
+            }
+        }
+    }
+}
