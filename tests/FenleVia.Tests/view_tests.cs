@@ -199,5 +199,232 @@ namespace FenleVia.Tests
                 Assert.Equal(new[] { app.show_id("Alpha") }, app.page.data.get_schedule_items(schedule_id).Select(i => i["show_id"]));
             });
         }
+
+        [Fact]
+        public void randomize_copies_a_schedule_or_fills_an_empty_one()
+        {
+            app.run(async app =>
+            {
+                await app.index_library();
+                string schedule_id = await app.open_schedule("Week", "Alpha", "Beta", "Alpha");
+                app.tap("randomize_schedule_button");
+                await app.until(() => app.get<Label>("schedule_title").Text == "Week randomized" && app.get<StackLayout>("schedule_items").Children.Count == 4);
+                Assert.Equal(new[] { "Alpha", "Alpha", "Beta" }, app.page.find(app.get<StackLayout>("schedule_items"), "Entry.schedule_entry").Cast<Entry>().Select(e => e.Text).Where(t => !string.IsNullOrEmpty(t)).OrderBy(t => t));
+
+                string empty_id = await app.open_schedule("Empty");
+                app.tap("randomize_schedule_button");
+                await app.until(() => app.page.data.get_schedule_items(empty_id).Count == 2 && app.get<StackLayout>("schedule_items").Children.Count == 3);
+                Assert.Equal("Empty", app.get<Label>("schedule_title").Text);
+            });
+        }
+
+        [Fact]
+        public void a_schedule_becomes_an_m3u_playlist()
+        {
+            app.run(async app =>
+            {
+                string tv = await app.index_library();
+                string schedule_id = await app.open_schedule("Week", "Alpha");
+                app.page.data.set_item_random(app.page.data.get_schedule_items(schedule_id)[0]["id"], "1");
+                app.tap("generate_schedule_button_prompt");
+                await app.until(() => app.get<StackLayout>("generate_schedule_container").IsVisible);
+                app.get<Picker>("schedule_iterations").SelectedIndex = 2;
+                app.tap("generate_schedule_button");
+                string playlist = Path.Combine(app.home, ".config", "Week.m3u");
+                await app.until(() => File.Exists(playlist) && !app.get<StackLayout>("black_overlay").IsVisible);
+                Assert.Equal(Enumerable.Range(0, 5).SelectMany(i => new[] { "#EXTINF:1448,0", tv + "/Alpha/a" + (i % 2 + 1) + (i % 2 == 0 ? ".mkv" : ".mp4") }), File.ReadAllLines(playlist));
+                Assert.Equal("5", app.page.data.query("SELECT COUNT(*) AS n FROM watch_log")[0]["n"]);
+            });
+        }
+
+        [Fact]
+        public void shows_not_in_the_open_schedule_are_listed()
+        {
+            app.run(async app =>
+            {
+                await app.index_library();
+                await app.open_schedule("Week", "Alpha");
+                app.tap("shows_not_in_schedule_button");
+                await app.until(() => app.get<StackLayout>("black_overlay").IsVisible);
+                Assert.True(app.get<StackLayout>("shows_not_in_container").IsVisible);
+                Assert.False(app.get<StackLayout>("message").IsVisible);
+                Assert.Equal(new[] { "Beta" }, app.texts(app.get<StackLayout>("shows_container_not"), "Label"));
+            });
+        }
+
+        [Fact]
+        public void tags_are_generated_for_shows_without_tags()
+        {
+            app.run(async app =>
+            {
+                await app.index_library();
+                app.page.data.show_tags(app.show_id("Beta"), "[\"tag 4\"]");
+                app.tap("refresh_index");
+                app.tap("generate_tags_button");
+                await app.until(() => app.get<Label>("message_content").Text == "Tags have been generated and assigned to 1 shows.");
+                Assert.Equal("[\"tag_3\"]", app.page.data.get_show_tags(app.show_id("Alpha"))["tags"]);
+                Assert.Equal("[\"tag 4\"]", app.page.data.get_show_tags(app.show_id("Beta"))["tags"]);
+                // a notice hides by itself
+                await app.until(() => !app.get<StackLayout>("message").IsVisible);
+            });
+        }
+
+        [Fact]
+        public void all_playback_history_is_reset()
+        {
+            app.run(async app =>
+            {
+                await app.index_library();
+                app.page.data.set_last_played_show(app.page.data.get_episodes(app.show_id("Alpha"))[0]["id"]);
+                app.page.data.set_last_played_show(app.page.data.get_episodes(app.show_id("Beta"))[0]["id"]);
+                app.tap("refresh_index");
+                app.tap("reset_all_playback_button");
+                await app.until(() => app.get<Label>("message_content").Text == "Playback history has been reset.");
+                Assert.Equal("0", app.page.data.query("SELECT COUNT(*) AS n FROM watch_log")[0]["n"]);
+            });
+        }
+
+        [Fact]
+        public void smart_templates_and_their_schemes_and_sources_are_edited()
+        {
+            app.run(async app =>
+            {
+                StackLayout schemes = app.get<StackLayout>("smart_template_color_schemes_container"), sources = app.get<StackLayout>("smart_template_sources_container");
+                StackLayout sidebar = app.get<StackLayout>("smart_templates_sidebar");
+                app.tap("new_schedule_button");
+                app.get<Entry>("schedule_name").Text = "Mix";
+                app.get<CheckBox>("checkbox_smart_template").IsChecked = true;
+                app.tap("create_schedule_button");
+                await app.until(() => app.get<Label>("smart_template_title").Text == "Mix" && app.texts(sidebar, "Label").Count == 1);
+                string template_id = app.page.data.get_smart_templates()[0]["id"];
+                List<Dictionary<string, string>> stored() => app.page.data.get_smart_template(template_id).smart_template_color_schemes;
+                Assert.Equal(10, schemes.Children.Count);
+                Assert.Equal("tag 0", app.get<Label>(schemes.Children[0], "Label.tag_a").Text);
+
+                // a new frequency keeps the scheme's tags
+                app.get<Entry>(schemes.Children[1], "Entry").Text = "3";
+                Assert.Equal(new[] { "tag_1", "tag_2", "3" }, new[] { stored()[1]["tag_a"], stored()[1]["tag_b"], stored()[1]["frequency"] });
+                app.get<Entry>(schemes.Children[1], "Entry").Text = "x";
+                Assert.Equal("", app.get<Entry>(schemes.Children[1], "Entry").Text);
+                app.tap(app.get<Label>(schemes.Children[0], "Label.tag_b"));
+                app.tap((View)app.get<StackLayout>("color_picker").Children[5]);
+                Assert.Equal(new[] { "tag_0", "tag_5" }, new[] { stored()[0]["tag_a"], stored()[0]["tag_b"] });
+                Assert.Equal("tag 5", app.get<Label>(schemes.Children[0], "Label.tag_b").Text);
+
+                app.tap("add_color_scheme_button");
+                Assert.Equal(11, stored().Count);
+                app.tap((View)app.get<StackLayout>(schemes.Children[10], "StackLayout.delete_button_container").Children[0]);
+                Assert.Equal(10, schemes.Children.Count);
+                Assert.Equal(10, stored().Count);
+
+                await app.until(() => sources.Children.Count == 1);
+                ((Picker)sources.Children[0]).SelectedIndex = 0;
+                Assert.Equal("[\"0\"]", app.page.data.get_smart_template(template_id).smart_template_values["sources"]);
+                app.tap("add_smart_template_source_button");
+                await app.until(() => sources.Children.Count == 2);
+                app.tap("clear_smart_template_sources_button");
+                Assert.Equal("[]", app.page.data.get_smart_template(template_id).smart_template_values["sources"]);
+
+                app.tap("tv_shows_button");
+                app.tap(app.get<Label>(sidebar, "Label"), 2);
+                await app.until(() => app.get<StackLayout>(app.get<StackLayout>("main_window"), "StackLayout.smart_template_container").IsVisible);
+                app.right_click(app.get<Label>(sidebar, "Label"));
+                Assert.True(app.get<CheckBox>("checkbox_smart_template").IsChecked);
+                app.get<Entry>("schedule_name").Text = "Mix 2";
+                app.tap("create_schedule_button");
+                await app.until(() => app.texts(sidebar, "Label").SequenceEqual(new[] { "Mix 2" }));
+                app.tap(app.get<Label>(sidebar, "Label"), 2);
+                app.tap("delete_smart_template_button");
+                await app.until(() => app.texts(sidebar, "Label").Count == 0);
+                Assert.Empty(app.page.data.get_smart_templates());
+            });
+        }
+
+        [Fact]
+        public void a_smart_template_generates_a_schedule_and_a_playlist()
+        {
+            app.run(async app =>
+            {
+                string tv = await app.index_library();
+                app.page.data.show_tags(app.show_id("Alpha"), "[\"tag 0\",\"tag 1\",\"tag 2\",\"tag 3\",\"tag 4\"]");
+                app.page.data.show_tags(app.show_id("Beta"), "[\"tag 5\",\"tag 6\",\"tag 7\",\"tag 8\",\"tag 9\"]");
+                app.tap("new_schedule_button");
+                app.get<Entry>("schedule_name").Text = "Mix";
+                app.get<CheckBox>("checkbox_smart_template").IsChecked = true;
+                app.tap("create_schedule_button");
+                await app.until(() => app.get<Label>("smart_template_title").Text == "Mix");
+
+                app.get<CheckBox>("limit_repeations_checkbox").IsChecked = true;
+                app.tap("generate_playlist_smart_template_button");
+                string playlist = Path.Combine(app.home, ".config", "Mix.m3u");
+                await app.until(() => File.Exists(playlist));
+                string[] lines = File.ReadAllLines(playlist);
+                Assert.Equal(new[] { "/Alpha/a1.mkv", "/Alpha/a2.mp4", "/Beta/b1.avi" }, lines.Where((l, i) => i % 2 == 1).Select(l => l.Substring(tv.Length)).OrderBy(l => l));
+
+                app.tap("generate_smart_template_schedule_button");
+                await app.until(() => app.get<Label>("schedule_title").Text == "Generated from smart template" && app.get<StackLayout>("schedule_items").Children.Count == 101);
+            });
+        }
+
+        [Fact]
+        public void a_schedule_gives_a_smart_template_of_neighbouring_tag_pairs()
+        {
+            app.run(async app =>
+            {
+                await app.index_library();
+                app.page.data.show_tags(app.show_id("Alpha"), "[\"tag 1\"]");
+                app.page.data.show_tags(app.show_id("Beta"), "[\"tag 2\"]");
+                await app.open_schedule("Week", "Alpha", "Beta", "Alpha");
+                app.tap("generate_smart_template_button");
+                await app.until(() => app.get<Label>("smart_template_title").Text == "Generated from Week");
+                StackLayout scheme = (StackLayout)Assert.Single(app.get<StackLayout>("smart_template_color_schemes_container").Children);
+                Assert.Equal(new[] { "tag 1", "tag 2", "2" }, new[] { app.get<Label>(scheme, "Label.tag_a").Text, app.get<Label>(scheme, "Label.tag_b").Text, app.get<Entry>(scheme, "Entry").Text });
+                await app.until(() => app.get<StackLayout>("smart_template_sources_container").Children.Count == 1);
+                Assert.Equal("Week", ((Picker)app.get<StackLayout>("smart_template_sources_container").Children[0]).SelectedItem);
+            });
+        }
+
+        [Fact]
+        public void a_message_closes_with_a_tap_on_the_overlay()
+        {
+            app.run(async app =>
+            {
+                await app.until(() => app.get<StackLayout>("message").IsVisible);
+                app.tap("black_overlay");
+                await app.until(() => !app.get<StackLayout>("black_overlay").IsVisible);
+                Assert.All(app.get<StackLayout>("black_overlay").Children, panel => Assert.False(panel.IsVisible));
+                app.page.error_message("Oops");
+                await app.until(() => app.get<StackLayout>("black_overlay").IsVisible && app.get<StackLayout>("message").IsVisible);
+                Assert.Equal("Oops", app.get<Label>("message_content").Text);
+            });
+        }
+
+        [Fact]
+        public void the_file_browser_picks_a_folder_where_no_panel_is_registered()
+        {
+            app.run(async app =>
+            {
+                app.make("Desktop/notes.txt");
+                string shows = app.make("Desktop/shows/tv/Alpha/a1.mkv").Replace("/tv/Alpha/a1.mkv", "");
+                StackLayout content = app.get<StackLayout>("file_browser_content");
+                List<string> listed() => app.page.find(content, "StackLayout.file_browser_item").Select(i => app.get<Label>(i, "Label.file_name").Text + ":" + app.get<Label>(i, "Label.file_type").Text).ToList();
+                app.tap("refresh_index");
+                app.tap(app.get<Label>(app.get<StackLayout>("main_window"), "Label.tv_folder_picker"));
+                await app.until(() => app.get<StackLayout>("file_browser").IsVisible && listed().Count == 2);
+                Assert.Equal(new[] { "shows:Folder", "notes.txt:txt" }, listed());
+                Assert.Equal("Desktop", app.get<Label>("browse_files_folder_name").Text);
+                app.tap((View)content.Children[0]);
+                Assert.Equal(Color.FromRgba(255, 255, 255, 0.35), ((View)content.Children[0]).BackgroundColor);
+                app.tap("file_browser_open_button");
+                await app.until(() => listed().SequenceEqual(new[] { "tv:Folder" }));
+                app.tap("file_browser_back_button");
+                await app.until(() => listed().Count == 2);
+                app.tap((View)content.Children[0]);
+                app.tap("file_browser_open_button");
+                await app.until(() => listed().SequenceEqual(new[] { "tv:Folder" }));
+                app.tap("file_browser_select_button");
+                await app.until(() => app.folder_entry().Text == shows && !app.get<StackLayout>("file_browser").IsVisible);
+            });
+        }
     }
 }
