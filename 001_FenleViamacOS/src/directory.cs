@@ -4,6 +4,7 @@ using Foundation;
 using AppKit;
 using os_interface;
 
+[assembly: Xamarin.Forms.Dependency(typeof(FenleVia.macOS.directory))]
 namespace FenleVia.macOS
 {
 	public class directory : directory_interface
@@ -54,6 +55,7 @@ namespace FenleVia.macOS
                 // A result of 1 means the user confirmed a choice.
                 if (result == 1)
                 {
+                    bookmark_folder(open_panel.Url);
                     NSString temp = new NSString(open_panel.Url.AbsoluteString);
                     // The absolute URL is percent-encoded, so a space arrives as "%20" and is
                     // decoded here.
@@ -88,9 +90,11 @@ namespace FenleVia.macOS
 		public void load(string path){
 			NSUrl u = NSKeyedUnarchiver.UnarchiveFile (path + "_url") as NSUrl;
 			NSData d = NSKeyedUnarchiver.UnarchiveFile (path + "_data") as NSData;
-			// The bookmark is resolved relative to the stored URL, and the result is kept only in
-			// a local.
-			NSUrl url = new NSUrl(d, NSUrlBookmarkResolutionOptions.WithSecurityScope, u, out bool temp, out NSError err);
+			// The bookmark is resolved relative to the stored URL and kept, with access started, as
+			// bookmark_folder keeps a new one.
+			url = new NSUrl(d, NSUrlBookmarkResolutionOptions.WithSecurityScope, u, out bool temp, out NSError err);
+			url.StartAccessingSecurityScopedResource();
+			data = d;
 		}
 		public string app_group_container(){
 			var fm = NSFileManager.DefaultManager;

@@ -5,6 +5,7 @@ using AppKit;
 using os_interface;
 using CoreGraphics;
 
+[assembly: Dependency(typeof(FenleVia.macOS.events))]
 namespace FenleVia.macOS
 {
     public class events : events_interface

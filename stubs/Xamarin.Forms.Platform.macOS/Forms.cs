@@ -9,6 +9,8 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms.Internals;
+using AppKit;
+using Foundation;
 
 namespace Xamarin.Forms
 {
@@ -100,20 +102,15 @@ namespace Xamarin.Forms
 
     class platform_services : IPlatformServices
     {
-        /// <summary>
-        /// Where BeginInvokeOnMainThread posts; the application's main loop sets it.
-        /// </summary>
-        public static Action<Action> main_thread;
-
         public bool IsInvokeRequired => false;
         public string RuntimePlatform => Device.macOS;
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
 
         public void BeginInvokeOnMainThread(Action action)
         {
-            if (main_thread != null)
+            if (NSApplication.SharedApplication?.Running == true)
             {
-                main_thread(action);
+                NSApplication.SharedApplication.BeginInvokeOnMainThread(action);
             }
             else if (SynchronizationContext.Current != null)
             {
@@ -181,5 +178,33 @@ namespace Xamarin.Forms
             string text = (view as Label)?.Text ?? (view as Entry)?.Text ?? "";
             return new SizeRequest(new Size(Math.Max(1, text.Length) * 8, 20));
         }
+    }
+}
+
+namespace Xamarin.Forms.Platform.MacOS
+{
+    /// <summary>
+    /// Loads the Forms application into MainWindow: its page is laid out at the window's content
+    /// size, and DidFinishLaunching shows the window and starts the app.
+    /// </summary>
+    public abstract class FormsApplicationDelegate : NSApplicationDelegate
+    {
+        Application application;
+
+        public abstract NSWindow MainWindow { get; }
+
+        protected void LoadApplication(Application application)
+        {
+            this.application = application;
+            application.MainPage.Layout(new Rectangle(0, 0, MainWindow.Frame.Width, MainWindow.Frame.Height));
+        }
+
+        public override void DidFinishLaunching(NSNotification notification)
+        {
+            MainWindow.MakeKeyAndOrderFront(this);
+            application?.SendStart();
+        }
+
+        public override bool ApplicationShouldTerminateAfterLastWindowClosed(NSApplication sender) => false;
     }
 }

@@ -10,14 +10,10 @@ using Xunit;
 
 namespace FenleVia.Tests
 {
-    [CollectionDefinition("app", DisableParallelization = true)]
-    public class app_collection { }
-
     /// <summary>
-    /// Starts the shared app as AppDelegate does (Forms.Init(), then new App()) with HOME in a
-    /// new folder, on a thread of its own, and works the page as a user would.
+    /// The app started with HOME in a new folder, worked as a user would.
     /// </summary>
-    public class app
+    public partial class app
     {
         public string home = Directory.CreateTempSubdirectory("fenlevia_home_").FullName;
         public MainPage page;
@@ -31,20 +27,6 @@ namespace FenleVia.Tests
                 File.WriteAllText(full, text);
             }
             return full.TrimEnd('/');
-        }
-
-        public static void run(Func<app, Task> body, Action<app> before = null)
-        {
-            app app = new app();
-            before?.Invoke(app);
-            Environment.SetEnvironmentVariable("HOME", app.home);
-            ui_loop.run(async () =>
-            {
-                Forms.Init();
-                new App();
-                app.page = (MainPage)Application.Current.MainPage;
-                await body(app);
-            });
         }
 
         public T get<T>(string name) where T : Element => page.FindByName<T>(name);
@@ -127,48 +109,5 @@ namespace FenleVia.Tests
         }
 
         public List<string> texts(Element root, string selector) => page.find(root, selector).Cast<Label>().Where(l => l.IsVisible).Select(l => l.Text).ToList();
-    }
-
-    /// <summary>
-    /// A main thread for the test: posted work runs in order on one thread until body is done.
-    /// </summary>
-    class ui_loop : SynchronizationContext
-    {
-        BlockingCollection<Action> queue = new BlockingCollection<Action>();
-
-        public override void Post(SendOrPostCallback d, object state)
-        {
-            // work posted after the test has ended is dropped
-            try
-            {
-                queue.Add(() => d(state));
-            }
-            catch (InvalidOperationException)
-            {
-            }
-        }
-
-        public static void run(Func<Task> body)
-        {
-            Exception error = null;
-            Thread thread = new Thread(() =>
-            {
-                ui_loop loop = new ui_loop();
-                SetSynchronizationContext(loop);
-                Task task = body();
-                task.ContinueWith(_ => loop.queue.CompleteAdding(), TaskScheduler.Default);
-                foreach (Action action in loop.queue.GetConsumingEnumerable())
-                {
-                    action();
-                }
-                error = task.Exception?.InnerException;
-            });
-            thread.Start();
-            thread.Join();
-            if (error != null)
-            {
-                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
-            }
-        }
     }
 }

@@ -9,7 +9,7 @@ using Xunit;
 namespace FenleVia.Tests
 {
     /// <summary>
-    /// Jobs 4 to 20 of the shared app, worked from its start as a user would.
+    /// Jobs 4 to 19 of the shared app, worked from the program's start as a user would.
     /// </summary>
     [Collection("app")]
     public class view_tests
@@ -230,7 +230,7 @@ namespace FenleVia.Tests
                 await app.until(() => app.get<StackLayout>("generate_schedule_container").IsVisible);
                 app.get<Picker>("schedule_iterations").SelectedIndex = 2;
                 app.tap("generate_schedule_button");
-                string playlist = Path.Combine(app.home, ".config", "Week.m3u");
+                string playlist = Path.Combine(app.page.group_container, "Week.m3u");
                 await app.until(() => File.Exists(playlist) && !app.get<StackLayout>("black_overlay").IsVisible);
                 Assert.Equal(Enumerable.Range(0, 5).SelectMany(i => new[] { "#EXTINF:1448,0", tv + "/Alpha/a" + (i % 2 + 1) + (i % 2 == 0 ? ".mkv" : ".mp4") }), File.ReadAllLines(playlist));
                 Assert.Equal("5", app.page.data.query("SELECT COUNT(*) AS n FROM watch_log")[0]["n"]);
@@ -356,7 +356,7 @@ namespace FenleVia.Tests
 
                 app.get<CheckBox>("limit_repeations_checkbox").IsChecked = true;
                 app.tap("generate_playlist_smart_template_button");
-                string playlist = Path.Combine(app.home, ".config", "Mix.m3u");
+                string playlist = Path.Combine(app.page.group_container, "Mix.m3u");
                 await app.until(() => File.Exists(playlist));
                 string[] lines = File.ReadAllLines(playlist);
                 Assert.Equal(new[] { "/Alpha/a1.mkv", "/Alpha/a2.mp4", "/Beta/b1.avi" }, lines.Where((l, i) => i % 2 == 1).Select(l => l.Substring(tv.Length)).OrderBy(l => l));
@@ -396,34 +396,6 @@ namespace FenleVia.Tests
                 app.page.error_message("Oops");
                 await app.until(() => app.get<StackLayout>("black_overlay").IsVisible && app.get<StackLayout>("message").IsVisible);
                 Assert.Equal("Oops", app.get<Label>("message_content").Text);
-            });
-        }
-
-        [Fact]
-        public void the_file_browser_picks_a_folder_where_no_panel_is_registered()
-        {
-            app.run(async app =>
-            {
-                app.make("Desktop/notes.txt");
-                string shows = app.make("Desktop/shows/tv/Alpha/a1.mkv").Replace("/tv/Alpha/a1.mkv", "");
-                StackLayout content = app.get<StackLayout>("file_browser_content");
-                List<string> listed() => app.page.find(content, "StackLayout.file_browser_item").Select(i => app.get<Label>(i, "Label.file_name").Text + ":" + app.get<Label>(i, "Label.file_type").Text).ToList();
-                app.tap("refresh_index");
-                app.tap(app.get<Label>(app.get<StackLayout>("main_window"), "Label.tv_folder_picker"));
-                await app.until(() => app.get<StackLayout>("file_browser").IsVisible && listed().Count == 2);
-                Assert.Equal(new[] { "shows:Folder", "notes.txt:txt" }, listed());
-                Assert.Equal("Desktop", app.get<Label>("browse_files_folder_name").Text);
-                app.tap((View)content.Children[0]);
-                Assert.Equal(Color.FromRgba(255, 255, 255, 0.35), ((View)content.Children[0]).BackgroundColor);
-                app.tap("file_browser_open_button");
-                await app.until(() => listed().SequenceEqual(new[] { "tv:Folder" }));
-                app.tap("file_browser_back_button");
-                await app.until(() => listed().Count == 2);
-                app.tap((View)content.Children[0]);
-                app.tap("file_browser_open_button");
-                await app.until(() => listed().SequenceEqual(new[] { "tv:Folder" }));
-                app.tap("file_browser_select_button");
-                await app.until(() => app.folder_entry().Text == shows && !app.get<StackLayout>("file_browser").IsVisible);
             });
         }
     }
