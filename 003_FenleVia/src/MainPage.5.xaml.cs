@@ -90,6 +90,7 @@ namespace FenleVia
         StackLayout shows_container_not;
 
         public local_data_instance data;
+        public action action;
         public NumRand.random random;
         /// <summary>
         /// The folder the database, the random state, bookmarks and playlists live in.
@@ -144,6 +145,16 @@ namespace FenleVia
             init_preferences();
             init_show_settings();
             init_file_browser();
+            action = new action();
+            action.set_page(this);
+            tapped(sign_in_button, async (s, e) =>
+            {
+                if (await action.login(username.Text, password.Text) != "-1")
+                {
+                    await remove_login_window();
+                }
+            });
+            new updates(action, this).get_updates();
             events_interface events = DependencyService.Get<events_interface>();
             if (events != null)
             {

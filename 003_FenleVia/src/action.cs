@@ -22,6 +22,8 @@ namespace FenleVia
         public action()
         {
             client = new HttpClient();
+            // FENLEVIA_SERVICE_URL points the service at another host, such as this machine's.
+            url = Environment.GetEnvironmentVariable("FENLEVIA_SERVICE_URL") ?? url;
         }
         public string get_user_id()
         {

@@ -3,6 +3,8 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -16,6 +18,28 @@ namespace FenleVia.Tests
     public partial class app
     {
         public string home = Directory.CreateTempSubdirectory("fenlevia_home_").FullName;
+        static media_service.server shared_service;
+        /// <summary>
+        /// Where the program's media service is: a stand-in with version 2 for user "user" and
+        /// password "secret", unless a test starts its own.
+        /// </summary>
+        public string service_url;
+
+        public static int free_port()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        void set_environment()
+        {
+            Environment.SetEnvironmentVariable("HOME", home);
+            shared_service ??= new media_service.server(free_port(), "user", "secret", 2).start();
+            Environment.SetEnvironmentVariable("FENLEVIA_SERVICE_URL", service_url ?? shared_service.url);
+        }
         public MainPage page;
 
         public string make(string path, string text = "")

@@ -16,7 +16,7 @@ namespace FenleVia.Tests
         {
             app app = new app();
             before?.Invoke(app);
-            Environment.SetEnvironmentVariable("HOME", app.home);
+            app.set_environment();
             ui_loop.run(async () =>
             {
                 Forms.Init();

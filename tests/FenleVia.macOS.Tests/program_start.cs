@@ -36,7 +36,7 @@ namespace FenleVia.Tests
 
         public void start()
         {
-            Environment.SetEnvironmentVariable("HOME", home);
+            set_environment();
             NSApplication.Init();
             NSApplication.SharedApplication.Delegate = new AppDelegate();
             main = new Thread(() => NSApplication.Main(new string[0]));
