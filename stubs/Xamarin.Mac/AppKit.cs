@@ -246,7 +246,7 @@ namespace AppKit
 
     /// <summary>
     /// A non-modal panel: Begin leaves it open among open_panels until whoever drives the program
-    /// answers it with choose or cancel; the callback then runs on the main loop.
+    /// answers it with choose or cancel; the callback then runs on the main loop, where one runs.
     /// </summary>
     public class NSOpenPanel : NSObject
     {
@@ -282,7 +282,14 @@ namespace AppKit
             {
                 open_panels.Remove(this);
             }
-            NSApplication.main_loop.post(() => callback(result));
+            if (NSApplication.SharedApplication?.Running == true)
+            {
+                NSApplication.main_loop.post(() => callback(result));
+            }
+            else
+            {
+                callback(result);
+            }
         }
     }
 }

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using AppKit;
+using ObjCRuntime;
 
 namespace Foundation
 {
@@ -24,10 +25,51 @@ namespace Foundation
         public ExportAttribute(string selector) { Selector = selector; }
     }
 
+    public struct NSObjectFlag
+    {
+        public static readonly NSObjectFlag Empty;
+    }
+
     public partial class NSObject
     {
-        public NSObject() { }
-        public NSObject(IntPtr handle) { }
+        static readonly IntPtr class_ptr = Class.GetHandle("NSObject");
+
+        public IntPtr Handle { get; private set; }
+        public virtual IntPtr ClassHandle => class_ptr;
+        protected internal bool IsDirectBinding { get; set; } = true;
+
+        /// <summary>
+        /// The receiver with its class's superclass, for a super send.
+        /// </summary>
+        public IntPtr SuperHandle => Runtime.super_handle(Handle, ClassHandle);
+
+        public NSObject() : this(NSObjectFlag.Empty) { }
+
+        /// <summary>
+        /// Allocates the native object; init is left to the caller.
+        /// </summary>
+        protected NSObject(NSObjectFlag x)
+        {
+            Handle = Runtime.alloc(ClassHandle, this);
+        }
+
+        /// <summary>
+        /// Wraps an existing native object.
+        /// </summary>
+        public NSObject(IntPtr handle)
+        {
+            Handle = handle;
+        }
+
+        protected void InitializeHandle(IntPtr handle, string initSelector)
+        {
+            if (handle == IntPtr.Zero)
+            {
+                throw new Exception("Could not initialize an instance of " + GetType() + ": the native '" + initSelector + "' method returned nil.");
+            }
+            Handle = handle;
+            Runtime.set_peer(handle, this);
+        }
 
         public void InvokeOnMainThread(Action action) => NSApplication.main_loop.send(action);
         public void BeginInvokeOnMainThread(Action action) => NSApplication.main_loop.post(action);
@@ -47,8 +89,10 @@ namespace Foundation
 
     public partial class NSString : NSObject
     {
+        static readonly IntPtr class_ptr = Class.GetHandle("NSString");
         string value;
-        public NSString(string value) { this.value = value; }
+        public NSString(string value) : base(Runtime.alloc(class_ptr, null, value)) { this.value = value; Runtime.set_peer(Handle, this); }
+        public NSString(IntPtr handle) : base(handle) { value = (string)Runtime.value(handle); }
         public NSString CreateStringByRemovingPercentEncoding() => new NSString(Uri.UnescapeDataString(value));
         public override string ToString() => value;
     }
