@@ -16,13 +16,10 @@ namespace Xamarin.Forms
 {
     public static class Forms
     {
-        public static bool IsInitialized { get; private set; }
-
         public static void Init()
         {
             Device.PlatformServices = new platform_services();
             DependencyService.Register<ISystemResourcesProvider, system_resources>();
-            IsInitialized = true;
         }
     }
 
@@ -30,12 +27,12 @@ namespace Xamarin.Forms
     /// Grants focus requests as a window does: one element holds the focus, and IsFocused is set
     /// through SetValueFromRenderer, so Focus() and Unfocus() raise Focused and Unfocused.
     /// </summary>
-    public static class focus_grant
+    static class focus_grant
     {
         static ConditionalWeakTable<VisualElement, object> granted = new ConditionalWeakTable<VisualElement, object>();
         static VisualElement focused;
 
-        public static void attach(Element root)
+        internal static void attach(Element root)
         {
             root.DescendantAdded += (s, e) => grant(e.Element);
             grant(root);
