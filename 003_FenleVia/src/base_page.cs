@@ -87,7 +87,22 @@ namespace FenleVia
             return find(this, selector);
         }
 
+        static Dictionary<Type, BindableProperty[]> copied_properties_by_type = new Dictionary<Type, BindableProperty[]>();
+
+        /// <summary>
+        /// The settable bindable properties of a type and the layouts' attached ones, found once a
+        /// type.
+        /// </summary>
         static BindableProperty[] copied_properties(Type type)
+        {
+            if (!copied_properties_by_type.TryGetValue(type, out BindableProperty[] properties))
+            {
+                properties = copied_properties_by_type[type] = find_copied_properties(type);
+            }
+            return properties;
+        }
+
+        static BindableProperty[] find_copied_properties(Type type)
         {
             return type.GetFields(BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)
                 .Concat(typeof(AbsoluteLayout).GetFields(BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly))

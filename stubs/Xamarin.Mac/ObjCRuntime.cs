@@ -51,7 +51,6 @@ namespace ObjCRuntime
     {
         class native_class
         {
-            public string name;
             public native_class super_class;
             public Dictionary<string, Func<IntPtr, IntPtr[], IntPtr>> methods;
         }
@@ -65,7 +64,7 @@ namespace ObjCRuntime
 
         static object guard = new object();
         static long last_handle = 0x1000;
-        static Dictionary<string, native_class> classes = new Dictionary<string, native_class>();
+        static Dictionary<string, IntPtr> class_names = new Dictionary<string, IntPtr>();
         static Dictionary<IntPtr, native_class> class_handles = new Dictionary<IntPtr, native_class>();
         static Dictionary<IntPtr, native_object> objects = new Dictionary<IntPtr, native_object>();
         static Dictionary<IntPtr, Tuple<IntPtr, native_class>> supers = new Dictionary<IntPtr, Tuple<IntPtr, native_class>>();
@@ -85,9 +84,9 @@ namespace ObjCRuntime
         {
             lock (guard)
             {
-                native_class cls = new native_class { name = name, super_class = super_name == null ? null : classes[super_name], methods = methods };
-                classes[name] = cls;
-                class_handles[next_handle()] = cls;
+                IntPtr handle = next_handle();
+                class_handles[handle] = new native_class { super_class = super_name == null ? null : class_handles[class_names[super_name]], methods = methods };
+                class_names[name] = handle;
             }
         }
 
@@ -95,14 +94,7 @@ namespace ObjCRuntime
         {
             lock (guard)
             {
-                foreach (KeyValuePair<IntPtr, native_class> entry in class_handles)
-                {
-                    if (entry.Value.name == name)
-                    {
-                        return entry.Key;
-                    }
-                }
-                return IntPtr.Zero;
+                return class_names.TryGetValue(name, out IntPtr handle) ? handle : IntPtr.Zero;
             }
         }
 
