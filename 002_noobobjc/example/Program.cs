@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using AppKit;
 using CoreGraphics;
 using Foundation;
@@ -9,7 +10,8 @@ NSWindow window = new NSWindow(new CGRect(0, 0, 640, 480), NSWindowStyle.Titled,
 window.MakeKeyAndOrderFront(null);
 
 noobobjc.noobobjc native = new noobobjc.noobobjc();
-Console.WriteLine("app_group_container: " + native.app_group_container(new NSString("group.noob.player")));
+string container = native.app_group_container(new NSString("group.noob.player")).ToString();
+Console.WriteLine("app_group_container: " + container);
 native.set_window(new NSString("FenleVia"));
 Console.WriteLine("set_window: the main window's title is " + window.Title);
 native.set_events();
@@ -17,5 +19,6 @@ Console.WriteLine("set_events: a key press and a click sent to the application:"
 NSApplication.SharedApplication.SendEvent(new NSEvent(NSEventType.KeyDown, NSEventModifierMask.CommandKeyMask, 55));
 NSApplication.SharedApplication.SendEvent(new NSEvent(NSEventType.LeftMouseDown, 0));
 native.selectFileButtonAction();
-Console.WriteLine("selectFileButtonAction: " + NSOpenPanel.open_panels.Count + " folder panel open, waiting for an answer");
-Console.WriteLine("get_open_folder_path_value: " + (native.get_open_folder_path_value()?.ToString() ?? "nil (no folder chosen yet)"));
+Console.WriteLine("selectFileButtonAction: " + NSOpenPanel.open_panels.Count + " folder panel open, answered with the group container");
+NSOpenPanel.open_panels.Last().choose(container);
+Console.WriteLine("get_open_folder_path_value: " + native.get_open_folder_path_value());

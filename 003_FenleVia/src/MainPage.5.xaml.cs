@@ -152,6 +152,7 @@ namespace FenleVia
                 if (await action.login(username.Text, password.Text) != "-1")
                 {
                     await remove_login_window();
+                    this.message.IsVisible = false;
                 }
             });
             new updates(action, this).get_updates();

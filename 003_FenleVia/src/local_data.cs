@@ -20,15 +20,11 @@ namespace FenleVia
         }
 
         /// <summary>
-        /// Opens (making it) the database name in folder, which may be a file:// URL, creates the
-        /// tables and adds the columns an older database lacks.
+        /// Opens (making it) the database name in folder, creates the tables and adds the columns an
+        /// older database lacks.
         /// </summary>
         public void init(string create_tables, string folder, string name)
         {
-            if (folder.StartsWith("file://"))
-            {
-                folder = folder.Substring("file://".Length);
-            }
             Directory.CreateDirectory(folder);
             connection = new SqliteConnection("Data Source=" + Path.Combine(folder, name));
             connection.Open();

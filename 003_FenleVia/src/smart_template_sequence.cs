@@ -255,11 +255,9 @@ namespace FenleVia
                 Dictionary<string, List<Dictionary<string, string>>> schedule_episodes = new Dictionary<string, List<Dictionary<string, string>>>();
                 foreach (string schedule_id in random_pool_ids)
                 {
-                    if (schedule_id != "0" && schedule_id != "-1")
-                    {
-                        schedule_episodes.Add(schedule_id, data.get_schedule_items(schedule_id));
-
-                    }
+                    // "0" draws from every show, so its streak length comes from the library's
+                    // shows; a schedule picked twice is kept once.
+                    schedule_episodes[schedule_id] = schedule_id != "0" ? data.get_schedule_items(schedule_id) : data.get_shows();
                 }
                   
                 if(random_pool_ids.Count > 0)
@@ -282,7 +280,7 @@ namespace FenleVia
                     {
                         // A tag with no shows in the current schedule adds nothing and does not
                         // advance the streak.
-                        List<string> options = data.shows_with_tag(tag, current_schedule_id);
+                        List<string> options = current_schedule_id != "0" ? data.shows_with_tag(tag, current_schedule_id) : data.shows_with_tag(tag);
                         if (options.Count >= 1)
                         {
                             int index = Convert.ToInt32(random.get_values(0, options.Count - 1, 1, true)[0]);

@@ -201,7 +201,5 @@ namespace Xamarin.Forms.Platform.MacOS
             MainWindow.MakeKeyAndOrderFront(this);
             application?.SendStart();
         }
-
-        public override bool ApplicationShouldTerminateAfterLastWindowClosed(NSApplication sender) => false;
     }
 }

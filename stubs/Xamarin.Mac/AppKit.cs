@@ -111,7 +111,6 @@ namespace AppKit
         public NSApplicationDelegate Delegate { get; set; }
         public bool Running { get; private set; }
         public NSWindow MainWindow => windows.LastOrDefault();
-        public NSWindow[] Windows => windows.ToArray();
 
         public static void Init()
         {
@@ -144,15 +143,6 @@ namespace AppKit
                 {
                     theEvent = monitor.Item2(theEvent);
                 }
-            }
-        }
-
-        internal void window_closed(NSWindow window)
-        {
-            windows.Remove(window);
-            if (windows.Count == 0 && Delegate != null && Delegate.ApplicationShouldTerminateAfterLastWindowClosed(this))
-            {
-                Terminate(this);
             }
         }
     }
@@ -196,17 +186,10 @@ namespace AppKit
             NSApplication.SharedApplication.windows.Remove(this);
             NSApplication.SharedApplication.windows.Add(this);
         }
-
-        public void Close()
-        {
-            IsVisible = false;
-            NSApplication.SharedApplication.window_closed(this);
-        }
     }
 
     public class NSViewController : NSResponder
     {
-        public NSViewController() { }
         public NSViewController(IntPtr handle) : base(handle) { }
         public virtual void ViewDidLoad() { }
         public virtual NSObject RepresentedObject { get; set; }
@@ -218,7 +201,7 @@ namespace AppKit
     public enum NSEventMask : ulong { LeftMouseDown = 1 << 1, KeyDown = 1 << 10 }
 
     [Flags]
-    public enum NSEventModifierMask : ulong { ShiftKeyMask = 1 << 17, ControlKeyMask = 1 << 18, AlternateKeyMask = 1 << 19, CommandKeyMask = 1 << 20 }
+    public enum NSEventModifierMask : ulong { CommandKeyMask = 1 << 20 }
 
     public class NSEvent : NSObject
     {

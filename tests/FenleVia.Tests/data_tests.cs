@@ -20,7 +20,7 @@ namespace FenleVia.Tests
 
         public data_tests()
         {
-            data = new local_data_instance("file://" + folder, null);
+            data = new local_data_instance(folder, null);
             random = new NumRand.random(Path.Combine(folder, "random"));
             data.set_random(random);
         }
@@ -176,6 +176,21 @@ namespace FenleVia.Tests
             Assert.Equal("[\"2\"]", template.smart_template_values["sources"]);
             Dictionary<string, string> scheme = Assert.Single(template.smart_template_color_schemes);
             Assert.Equal(new[] { "tag_1", "tag_2", "3" }, new[] { scheme["tag_a"], scheme["tag_b"], scheme["frequency"] });
+        }
+
+        [Fact]
+        public void smart_template_sources_mix_the_library_with_schedules_and_count_a_schedule_once()
+        {
+            string a = show_with_episodes("Alpha", "[\"tag_1\"]", "a.mkv"), b = show_with_episodes("Beta", "[\"tag_1\"]", "b.mkv");
+            string c = show_with_episodes("Gamma", "[\"tag_2\"]", "c.mkv");
+            string morning = data.schedule("Morning");
+            data.schedule_item(a, morning);
+            data.schedule_item(c, morning);
+            List<string> tags = Enumerable.Range(0, 100).Select(i => "tag_" + (i % 2 + 1)).ToList();
+            List<string> from_library_and_morning = new smart_template_sequence(data, data.add_smart_template("Mixed", false, new List<string> { "0", "1" }), random, null).generate_schedule(tags);
+            Assert.Equal(new[] { a, b, c }, from_library_and_morning.Distinct().OrderBy(id => id));
+            List<string> from_morning_twice = new smart_template_sequence(data, data.add_smart_template("Twice", false, new List<string> { "1", "1" }), random, null).generate_schedule(tags);
+            Assert.Equal(new[] { a, c }, from_morning_twice.Distinct().OrderBy(id => id));
         }
 
         [Fact]

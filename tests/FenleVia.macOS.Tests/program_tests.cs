@@ -28,6 +28,7 @@ namespace FenleVia.Tests
                 Assert.True(File.Exists(container + "/FenleVia"));
                 Assert.True(app.get<StackLayout>(app.get<StackLayout>("main_window"), "StackLayout.library_browser").IsVisible);
                 Assert.Equal(new Rectangle(300, 0, 724, 1), AbsoluteLayout.GetLayoutBounds(app.get<StackLayout>("main_window")));
+                Assert.Equal(AbsoluteLayoutFlags.HeightProportional, AbsoluteLayout.GetLayoutFlags(app.get<StackLayout>("main_window")));
             });
         }
 

@@ -27,11 +27,14 @@ namespace FenleVia.Tests
         }
 
         [Fact]
-        public void sign_in_closes_the_window_for_the_right_password_only()
+        public void after_the_connection_message_sign_in_closes_the_window_and_message_for_the_right_password_only()
         {
+            media_service.server service = null;
             app.run(async app =>
             {
-                await app.page.display_login();
+                await app.until(() => app.get<Label>("message_content").Text == "Error. Connection could not be established. Check your connection and sign in." && app.get<StackLayout>("login_window").IsVisible);
+                Assert.True(app.get<StackLayout>("message").IsVisible);
+                service.start();
                 app.type(app.get<Entry>("username"), "user");
                 app.type(app.get<Entry>("password"), "wrong");
                 app.tap("sign_in_button");
@@ -42,20 +45,10 @@ namespace FenleVia.Tests
                 app.tap("sign_in_button");
                 await app.until(() => !app.get<StackLayout>("login_window").IsVisible);
                 Assert.Equal("1", app.page.action.get_user_id());
-            });
-        }
-
-        [Fact]
-        public void a_stopped_service_gives_the_connection_message_and_the_sign_in_window()
-        {
-            media_service.server service = null;
-            app.run(async app =>
-            {
-                service.stop();
-                app.tap("sign_in_button");
-                await app.until(() => app.get<Label>("message_content").Text == "Error. Connection could not be established. Check your connection and sign in." && app.get<StackLayout>("login_window").IsVisible);
-                Assert.True(app.get<StackLayout>("message").IsVisible);
-            }, app => app.service_url = (service = new media_service.server(app.free_port(), "user", "secret", 2).start()).url);
+                app.tap("new_schedule_button");
+                Assert.True(app.get<StackLayout>("new_schedule_container").IsVisible && app.get<StackLayout>("black_overlay").IsVisible);
+                Assert.False(app.get<StackLayout>("message").IsVisible);
+            }, app => app.service_url = (service = new media_service.server(app.free_port(), "user", "secret", 2)).url);
         }
 
         /// <summary>

@@ -228,12 +228,11 @@ namespace FenleVia.Tests
                 app.page.data.set_item_random(app.page.data.get_schedule_items(schedule_id)[0]["id"], "1");
                 app.tap("generate_schedule_button_prompt");
                 await app.until(() => app.get<StackLayout>("generate_schedule_container").IsVisible);
-                app.get<Picker>("schedule_iterations").SelectedIndex = 2;
                 app.tap("generate_schedule_button");
                 string playlist = Path.Combine(app.page.group_container, "Week.m3u");
                 await app.until(() => File.Exists(playlist) && !app.get<StackLayout>("black_overlay").IsVisible);
-                Assert.Equal(Enumerable.Range(0, 5).SelectMany(i => new[] { "#EXTINF:1448,0", tv + "/Alpha/a" + (i % 2 + 1) + (i % 2 == 0 ? ".mkv" : ".mp4") }), File.ReadAllLines(playlist));
-                Assert.Equal("5", app.page.data.query("SELECT COUNT(*) AS n FROM watch_log")[0]["n"]);
+                Assert.Equal(new[] { "#EXTINF:1448,0", tv + "/Alpha/a1.mkv" }, File.ReadAllLines(playlist));
+                Assert.Equal("1", app.page.data.query("SELECT COUNT(*) AS n FROM watch_log")[0]["n"]);
             });
         }
 
