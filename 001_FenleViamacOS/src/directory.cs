@@ -102,7 +102,7 @@ namespace FenleVia.macOS
 			var groupUrl = fm.GetContainerUrl(groupId);
 			bool tempbool = true;
 			// Creates the shared container folder on first use so callers can write into it.
-			if (!fm.FileExists(groupUrl.AbsoluteString, ref tempbool))
+			if (!fm.FileExists(groupUrl.Path, ref tempbool))
 			{
 				var err = new NSError();
 				fm.CreateDirectory(groupUrl, true, null, out err);

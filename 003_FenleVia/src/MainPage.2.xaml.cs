@@ -279,9 +279,14 @@ namespace FenleVia
         }
         public bool save_color_scheme(StackLayout color_scheme)
         {
-            // The frequency entry text must parse as a double here, otherwise this throws. The
-            // scheme is saved under the id stored on the StackLayout.
-            this.data._smart_template_color_scheme(this.current_smart_template, this.element_data(this.find(color_scheme, "Label.tag_a")[0])["tag_value"], this.element_data(this.find(color_scheme, "Label.tag_b")[0])["tag_value"], Convert.ToDouble(((Entry)this.find(color_scheme, "Entry")[0]).Text), this.id(color_scheme));
+            // An emptied frequency entry keeps the scheme's stored frequency. The scheme is saved
+            // under the id stored on the StackLayout.
+            string frequency = ((Entry)this.find(color_scheme, "Entry")[0]).Text;
+            if (string.IsNullOrEmpty(frequency))
+            {
+                frequency = this.data.get_smart_template(this.current_smart_template).smart_template_color_schemes.Find(row => row["id"] == this.id(color_scheme))["frequency"];
+            }
+            this.data._smart_template_color_scheme(this.current_smart_template, this.element_data(this.find(color_scheme, "Label.tag_a")[0])["tag_value"], this.element_data(this.find(color_scheme, "Label.tag_b")[0])["tag_value"], Convert.ToDouble(frequency), this.id(color_scheme));
             return true;
         }
         public bool generate_color_tags()

@@ -55,15 +55,15 @@ namespace FenleVia
         void file_browser_back () {
 
             // Dropping the last segment of "/a/b" gives "/a". For "/a" the split is ["", "a"],
-            // leaving [""], which joins to an empty string rather than the root.
+            // leaving [""], which joins to an empty string.
             List<string> split = new List<string>(current_file_browser_path.Split(file_delimiter));
             split.RemoveAt(split.Count - 1);
 
             string new_path = string.Join(file_delimiter.ToString(), split);
 
-            // Only reached when the path had no delimiter at all, so a single-segment path maps to
-            // the root.
-            if (split.Count == 0) {
+            // An empty result, from a folder right under the root or a path with no delimiter,
+            // maps to the root.
+            if (new_path == "") {
                 new_path = "/";
             }
 

@@ -20,6 +20,10 @@ namespace FenleVia
             // FadeTo calls are not awaited, so the overlay and dialog fade in at the same time.
             tapped(new_schedule_button, async (System.Object s, System.EventArgs e) =>
             {
+                // A new item is no edit and may be either kind, even after an edit was closed by
+                // cancel or the overlay.
+                currently_editing_schedule = null;
+                checkbox_smart_template.IsEnabled = true;
                 reset_color_schedules();
                 new_schedule_container.Opacity = 0;
                 new_schedule_container.IsVisible = true;
@@ -266,8 +270,7 @@ namespace FenleVia
             this.schedule_items.Children.Clear();
             foreach(Dictionary<string, string> schedule_item_dict in schedule_items_items)
             {
-                // Rows with show_id "-1" get no visual item, but schedule_items_items.Count still
-                // includes them.
+                // Rows with show_id "-1" get no visual item, and the running time leaves them out.
                 if (schedule_item_dict["show_id"] != "-1")
                 {
                     make_schedule_item(schedule_item_dict["show_id"], schedule_item_dict["id"], schedule_item_dict["in_sequence"]);
@@ -279,7 +282,7 @@ namespace FenleVia
             this.schedule_items.Children.Add(end_template);
             init_schedule_item(end_template);
             schedule_title.TextColor = Color.Black;
-            calculate_running_time(schedule_items_items.Count);
+            calculate_running_time(schedule_items_items.Count(item => item["show_id"] != "-1"));
             loading.IsVisible = false;
             ((ScrollView)schedule_items.Parent).ScrollToAsync(0, 0, false);
             return true;
@@ -366,9 +369,10 @@ namespace FenleVia
                 }
                 else
                 {
-                    // No match clears the overlay but leaves any show_id from an earlier match in
-                    // element data, so the Unfocused handler can still save it.
+                    // No match clears the overlay and any show_id from an earlier match, so the
+                    // Unfocused handler saves nothing.
                     typeahead_overlay.Text = "";
+                    element_data(schedule_entry).Remove("show_id");
                     schedule_entry.BackgroundColor = Color.White;
                 }
             };
@@ -470,6 +474,7 @@ namespace FenleVia
                     // The row is hidden, not removed, so it still takes a slot when
                     // assign_order_values numbers the entries.
                     schedule_item.IsVisible = false;
+                    remove_class(schedule_entry, "input_recieved");
                 }
             });
 
@@ -598,6 +603,7 @@ namespace FenleVia
                     // work on whichever show was tapped last.
                     show_id = show["id"];
                     episodes = data.get_episodes(show["id"]);
+                    element_data(show_settings_entry).Remove("episode_id");
                     load_color_tags();
                     black_overlay.Opacity = 0;
                     black_overlay.IsVisible = true;
@@ -653,7 +659,7 @@ namespace FenleVia
                 }
                 // Rebuilds the library so the row closures capture the updated decrease_frequency
                 // value.
-                load_library("1");
+                load_library("0");
             };
             decrease_toggle = decrease_frequncy_checkbox;
             stack.Children.Add(decrease_frequncy_checkbox);
@@ -690,14 +696,20 @@ namespace FenleVia
                 {
                     show_settings_typeahead.Text = "";
                     show_settings_entry.BackgroundColor = Color.White;
+                    // Typed text that matches no episode drops an earlier match. Saving empties
+                    // the entry itself before it reads the match, so an empty text keeps it.
+                    if (e.NewTextValue != "")
+                    {
+                        element_data(show_settings_entry).Remove("episode_id");
+                    }
                 }
             };
 
             tapped(save_show_settings, async (System.Object s, System.EventArgs e) =>
             {
                 Dictionary<string, string> entry_data = element_data(show_settings_entry);
-                // Saving needs an episode_id set by some earlier match. Otherwise the panel stays
-                // open.
+                // Saving needs an episode_id set by a match since the panel was opened. Otherwise
+                // the panel stays open.
                 if (!entry_data.ContainsKey("episode_id"))
                 {
                     return;

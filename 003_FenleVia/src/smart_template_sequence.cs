@@ -85,9 +85,8 @@ namespace FenleVia
         {
             traversed_tags = new List<string>();
             string current_tag = "tag_0";
-            // "tag_a" is seeded into the visited list, not "tag_0", so "tag_0" can be added again
-            // when it is met as a neighbour.
-            traversed_tags.Add("tag_a");
+            // The start tag is marked visited, so it is not queued again when met as a neighbour.
+            traversed_tags.Add(current_tag);
             List<string> queue = new List<string>();
             bool weaving = true;
             while (weaving)
@@ -118,8 +117,7 @@ namespace FenleVia
                 }
                 else
                 {
-                    // The count includes the seeded "tag_a" entry, so nine reachable tags already
-                    // pass this check.
+                    // The count includes the start tag, so ten distinct tags must be reachable.
                     if (traversed_tags.Count < 10)
                     {
                         return false;
@@ -323,13 +321,13 @@ namespace FenleVia
             List<string> schedule = this.generate_schedule(tag_sequence);
             
             // Caches each show's candidate episodes so that repeated shows draw without
-            // replacement.
+            // replacement; a show's list is loaded again once it runs out.
             Dictionary<string, List<Dictionary<string, string>>> schedule_history = new Dictionary<string, List<Dictionary<string, string>>>();
 
             foreach (string episode_id in schedule)
             {
                 List<Dictionary<string, string>> episode_history;
-                if (schedule_history.ContainsKey(episode_id) == true)
+                if (schedule_history.ContainsKey(episode_id) == true && schedule_history[episode_id].Count > 0)
                 {
                     episode_history = schedule_history[episode_id];
                 }
@@ -338,7 +336,7 @@ namespace FenleVia
                     // Loads episodes at the show's lowest play count, so less-played episodes are
                     // used first.
                     episode_history = data.get_episodes(episode_id, data.min_show_count(episode_id));
-                    schedule_history.Add(episode_id, episode_history);
+                    schedule_history[episode_id] = episode_history;
                 }
                 if(episode_history.Count > 0)
                 {

@@ -53,9 +53,8 @@ namespace FenleVia
                     number_of_characters++;
                 }
             }
-            // Integer division happens before rounding, so the mean is truncated: sum 7 over 2
-            // letters gives 3, not 4.
-            int average_tag = number_of_characters > 0 ? Convert.ToInt32(Math.Round((double)(sum_of_tags / number_of_characters))) : 0;
+            // The mean is rounded: sum 7 over 2 letters gives 3.5, which rounds to 4.
+            int average_tag = number_of_characters > 0 ? Convert.ToInt32(Math.Round((double)sum_of_tags / number_of_characters)) : 0;
             // Keeps the index inside the ten tags; it also gives "tag_0" when the title has no
             // letters.
             if(average_tag >= tags.Count || average_tag < 0)

@@ -35,6 +35,15 @@ namespace FenleVia.Tests
                 await app.until(() => listed().SequenceEqual(new[] { "tv:Folder" }));
                 app.tap("file_browser_select_button");
                 await app.until(() => app.folder_entry().Text == shows && !app.get<StackLayout>("file_browser").IsVisible);
+
+                // back from a folder right under the root lists the root
+                app.tap(app.get<Label>(app.get<StackLayout>("main_window"), "Label.tv_folder_picker"));
+                await app.until(() => app.get<StackLayout>("file_browser").IsVisible && listed().Count == 2);
+                for (int depth = app.home.Split('/').Length; depth > 0; depth--)
+                {
+                    app.tap("file_browser_back_button");
+                }
+                Assert.Contains(app.home.Split('/')[1] + ":Folder", listed());
             });
         }
     }

@@ -159,6 +159,20 @@ namespace FenleVia.Tests
                 app.tap("delete_schedule_button");
                 await app.until(() => app.texts(sidebar, "Label").SequenceEqual(new[] { "Weekend" }));
                 Assert.True(app.get<StackLayout>(app.get<StackLayout>("main_window"), "StackLayout.library_browser").IsVisible);
+
+                // an edit that is cancelled, or closed with the overlay, leaves a new item free to be either kind
+                app.right_click(app.get<Label>(sidebar, "Label"));
+                app.tap("cancel_new_schedule");
+                await app.until(() => !dialog.IsVisible);
+                app.tap("new_schedule_button");
+                Assert.True(app.get<CheckBox>("checkbox_smart_template").IsEnabled);
+                app.right_click(app.get<Label>(sidebar, "Label"));
+                app.tap("black_overlay");
+                await app.until(() => !dialog.IsVisible);
+                app.tap("new_schedule_button");
+                app.get<Entry>("schedule_name").Text = "Month";
+                app.tap("create_schedule_button");
+                await app.until(() => app.texts(sidebar, "Label").SequenceEqual(new[] { "Weekend", "Month" }));
             });
         }
 
@@ -309,6 +323,10 @@ namespace FenleVia.Tests
                 app.tap((View)app.get<StackLayout>("color_picker").Children[5]);
                 Assert.Equal(new[] { "tag_0", "tag_5" }, new[] { stored()[0]["tag_a"], stored()[0]["tag_b"] });
                 Assert.Equal("tag 5", app.get<Label>(schemes.Children[0], "Label.tag_b").Text);
+                // recolouring a scheme whose frequency entry was emptied keeps the stored frequency
+                app.tap(app.get<Label>(schemes.Children[1], "Label.tag_a"));
+                app.tap((View)app.get<StackLayout>("color_picker").Children[4]);
+                Assert.Equal(new[] { "tag_4", "tag_2", "3" }, new[] { stored()[1]["tag_a"], stored()[1]["tag_b"], stored()[1]["frequency"] });
 
                 app.tap("add_color_scheme_button");
                 Assert.Equal(11, stored().Count);
@@ -358,7 +376,9 @@ namespace FenleVia.Tests
                 string playlist = Path.Combine(app.page.group_container, "Mix.m3u");
                 await app.until(() => File.Exists(playlist));
                 string[] lines = File.ReadAllLines(playlist);
-                Assert.Equal(new[] { "/Alpha/a1.mkv", "/Alpha/a2.mp4", "/Beta/b1.avi" }, lines.Where((l, i) => i % 2 == 1).Select(l => l.Substring(tv.Length)).OrderBy(l => l));
+                // each of the 100 slots gets an episode, though a show has fewer
+                Assert.Equal(200, lines.Length);
+                Assert.Equal(new[] { "/Alpha/a1.mkv", "/Alpha/a2.mp4", "/Beta/b1.avi" }, lines.Where((l, i) => i % 2 == 1).Select(l => l.Substring(tv.Length)).Distinct().OrderBy(l => l));
 
                 app.tap("generate_smart_template_schedule_button");
                 await app.until(() => app.get<Label>("schedule_title").Text == "Generated from smart template" && app.get<StackLayout>("schedule_items").Children.Count == 101);
